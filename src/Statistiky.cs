@@ -95,9 +95,7 @@ namespace Beetles
             string retval = Model.model.PocetKroku.ToString() + sep;
             int[] celkemEtc;
             int i;
-            // cb[0][4] (no mark) is not tested here, so that column is written only when one of
-            // the first four is also enabled.
-            if ((cb[0][0] == chYes) || (cb[0][1] == chYes) || (cb[0][2] == chYes) || (cb[0][3] == chYes))
+            if ((cb[0][0] == chYes) || (cb[0][1] == chYes) || (cb[0][2] == chYes) || (cb[0][3] == chYes) || (cb[0][4] == chYes))
             {
                 celkemEtc = new int[5];
                 Model.model.PocetBrouckuPodleZnacek(Params.StatisticsMarkColor1, 
