@@ -5,7 +5,8 @@ using System.Windows.Forms;
 namespace Beetles
 {
     /// <summary>
-    /// Main window: the map's picture with the status line, steps and the selection by a click.
+    /// Main window: the map's picture with the status line, steps, the selection by a click, which
+    /// opens the beetle window, and the commands.
     /// </summary>
     class FHLAVNI : Form
     {
@@ -15,6 +16,7 @@ namespace Beetles
         NumericUpDown kolik;
         Label stav;
         PictureBox obraz;
+        UkazBrouka ukazBrouka;
 
         public FHLAVNI()
         {
@@ -32,6 +34,7 @@ namespace Beetles
             Text = "Beetles";
             menu = new MenuStrip();
             menu.Items.Add("Statistics", null, delegate { fstatistiky.Show(); fstatistiky.BringToFront(); });
+            menu.Items.Add("Clear marks", null, delegate { ENGINE.ZrusVsechnyZnacky(); PrekresliVse(); });
             kolik = new NumericUpDown();
             kolik.Maximum = 1000000;
             kolik.Value = 10;
@@ -63,18 +66,36 @@ namespace Beetles
             ClientSize = new Size(Math.Max(m.CelyObraz.Width, 760), obraz.Top + m.CelyObraz.Height);
             stav.Text = String.Format("Steps: {0}  Beetles: {1}  Food: {2}  Energy: {3}  Children: {4}",
                 m.PocetKroku, m.PocetBroucku, m.mapa.FlowerCount, m.mapa.TotalEnergy, m.PocetDeti);
+            if (ukazBrouka != null && !ukazBrouka.IsDisposed)
+                ukazBrouka.Ukaz(m.VybranyBroucek);
+        }
+
+        /// <summary>
+        /// Redraws after the model changed: the cached picture is cleared first.
+        /// </summary>
+        public void PrekresliVse()
+        {
+            ENGINE.model.ZrusCelyObraz();
+            Prekresli();
         }
 
         private void Kroky_Click(object sender, EventArgs e)
         {
             ENGINE.VykonejKroky((Int32)kolik.Value);
-            ENGINE.model.ZrusCelyObraz();
-            Prekresli();
+            PrekresliVse();
         }
 
         private void Obraz_MouseClick(object sender, MouseEventArgs e)
         {
             ENGINE.VyberBrouckaNaXY(e.X, e.Y);
+            if (ENGINE.model.VybranyBroucek != null && (ukazBrouka == null || ukazBrouka.IsDisposed))
+            {
+                ukazBrouka = new UkazBrouka(this);
+                ukazBrouka.StartPosition = FormStartPosition.Manual;
+                ukazBrouka.Location = new Point(Left, Bottom);
+            }
+            if (ENGINE.model.VybranyBroucek != null)
+                ukazBrouka.Show();
             Prekresli();
         }
     }

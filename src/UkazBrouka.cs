@@ -803,4 +803,91 @@ namespace Beetles
     }
 
 
+    /// <summary>
+    /// Beetle window: the selected beetle's description and its algorithm table, where a left or
+    /// right click on a cell changes that cell's instruction; marks the beetle with a colour.
+    /// </summary>
+    class UkazBrouka : Form
+    {
+        FHLAVNI hlavni;
+        Beetle broucek;
+        Label popis;
+        PictureBox algoritmus;
+        Button oznacit;
+        Button odznacit;
+
+        public UkazBrouka(FHLAVNI hlavni)
+        {
+            this.hlavni = hlavni;
+            Text = "Beetle";
+            ClientSize = new Size(700, 280);
+            popis = new Label();
+            popis.SetBounds(5, 5, 690, 40);
+            oznacit = new Button();
+            oznacit.Text = "Mark...";
+            oznacit.SetBounds(5, 48, 75, 24);
+            oznacit.Click += Oznacit_Click;
+            odznacit = new Button();
+            odznacit.Text = "Unmark";
+            odznacit.SetBounds(85, 48, 75, 24);
+            odznacit.Click += Odznacit_Click;
+            algoritmus = new PictureBox();
+            algoritmus.SetBounds(0, 76, 700, 200);
+            algoritmus.MouseClick += Algoritmus_MouseClick;
+            Controls.AddRange(new Control[] { popis, oznacit, odznacit, algoritmus });
+        }
+
+        /// <summary>
+        /// Shows the beetle as it is now, or none when it is null.
+        /// </summary>
+        public void Ukaz(Beetle b)
+        {
+            broucek = b;
+            oznacit.Enabled = odznacit.Enabled = b != null;
+            if (b == null)
+            {
+                popis.Text = "No beetle selected.";
+                algoritmus.Image = null;
+                return;
+            }
+            popis.Text = b._Popis();
+            Map mapa = ENGINE.model.mapa;
+            Bitmap pic = new Bitmap(700, 200);
+            Graphics g = Graphics.FromImage(pic);
+            b.gen.DrawAlgorithm(mapa.bmpIkony, g, b.stav,
+                (int)mapa.whatTheBeetleSeesInTheDirection(b, -1),
+                (int)mapa.whatTheBeetleSeesInTheDirection(b, 0),
+                (int)mapa.whatTheBeetleSeesInTheDirection(b, 1));
+            g.Dispose();
+            algoritmus.Image = pic;
+        }
+
+        private void Algoritmus_MouseClick(object sender, MouseEventArgs e)
+        {
+            if (broucek == null)
+                return;
+            if (e.Button == MouseButtons.Left)
+                broucek.ZmenAlgoritmus(e.X, e.Y, 1);
+            else if (e.Button == MouseButtons.Right)
+                broucek.ZmenAlgoritmus(e.X, e.Y, -1);
+            Ukaz(broucek);
+        }
+
+        private void Oznacit_Click(object sender, EventArgs e)
+        {
+            ColorDialog d = new ColorDialog();
+            if (d.ShowDialog(this) == DialogResult.OK)
+            {
+                broucek.Znacka = true;
+                broucek.BarvaZnacky = d.Color.ToArgb();
+                hlavni.PrekresliVse();
+            }
+        }
+
+        private void Odznacit_Click(object sender, EventArgs e)
+        {
+            broucek.Znacka = false;
+            hlavni.PrekresliVse();
+        }
+    }
 }
