@@ -33,8 +33,21 @@ namespace Beetles
 
             Text = "Beetles";
             menu = new MenuStrip();
+            ToolStripMenuItem soubor = new ToolStripMenuItem("File");
+            soubor.DropDownItems.Add("Load map...", null, NahratMapu_Click);
+            soubor.DropDownItems.Add("Save map...", null, UlozitMapu_Click);
+            soubor.DropDownItems.Add("Load parameters...", null, NahratParametry_Click);
+            soubor.DropDownItems.Add("Save parameters...", null, UlozitParametry_Click);
+            soubor.DropDownItems.Add("Run script...", null, Skript_Click);
+            ToolStripMenuItem simulace = new ToolStripMenuItem("Simulation");
+            simulace.DropDownItems.Add("Undo", null, delegate { ENGINE.ObnovZeZalohy(); PrekresliVse(); });
+            simulace.DropDownItems.Add("Reset", null, delegate { ENGINE.RESTART_InicializujBrouckyAKytky(); PrekresliVse(); });
+            simulace.DropDownItems.Add("New attempt", null, delegate { ENGINE.RESTART_ZnovuAJinak(); PrekresliVse(); });
+            simulace.DropDownItems.Add("Parameters...", null, Parametry_Click);
+            simulace.DropDownItems.Add("Clear marks", null, delegate { ENGINE.ZrusVsechnyZnacky(); PrekresliVse(); });
+            menu.Items.Add(soubor);
+            menu.Items.Add(simulace);
             menu.Items.Add("Statistics", null, delegate { fstatistiky.Show(); fstatistiky.BringToFront(); });
-            menu.Items.Add("Clear marks", null, delegate { ENGINE.ZrusVsechnyZnacky(); PrekresliVse(); });
             kolik = new NumericUpDown();
             kolik.Maximum = 1000000;
             kolik.Value = 10;
@@ -97,6 +110,89 @@ namespace Beetles
             if (ENGINE.model.VybranyBroucek != null)
                 ukazBrouka.Show();
             Prekresli();
+        }
+
+        private void NahratMapu_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog d = new OpenFileDialog();
+            d.Filter = "Bitmaps (*.bmp)|*.bmp|All files (*.*)|*.*";
+            if (d.ShowDialog(this) == DialogResult.OK)
+                ENGINE.model.mapa.LoadFromFile(d.FileName);
+            PrekresliVse();
+        }
+
+        private void UlozitMapu_Click(object sender, EventArgs e)
+        {
+            SaveFileDialog d = new SaveFileDialog();
+            d.Filter = "Bitmaps (*.bmp)|*.bmp|All files (*.*)|*.*";
+            if (d.ShowDialog(this) == DialogResult.OK)
+                ENGINE.model.mapa.SaveToFile(d.FileName);
+            PrekresliVse();
+        }
+
+        private void NahratParametry_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog d = new OpenFileDialog();
+            if (d.ShowDialog(this) == DialogResult.OK)
+                Params.LoadFromFile(d.FileName);
+            PrekresliVse();
+        }
+
+        private void UlozitParametry_Click(object sender, EventArgs e)
+        {
+            SaveFileDialog d = new SaveFileDialog();
+            if (d.ShowDialog(this) == DialogResult.OK)
+                Params.SaveToFile(d.FileName);
+            PrekresliVse();
+        }
+
+        private void Skript_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog d = new OpenFileDialog();
+            if (d.ShowDialog(this) == DialogResult.OK)
+            {
+                try
+                {
+                    Model.ProvedSkript(d.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+            }
+            PrekresliVse();
+        }
+
+        /// <summary>
+        /// The parameters as text; OK applies them line by line, and LoadFromString reports a line
+        /// that it rejects.
+        /// </summary>
+        private void Parametry_Click(object sender, EventArgs e)
+        {
+            Form f = new Form();
+            f.Text = "Parameters";
+            f.ClientSize = new Size(520, 560);
+            TextBox text = new TextBox();
+            text.Multiline = true;
+            text.AcceptsReturn = true;
+            text.WordWrap = false;
+            text.ScrollBars = ScrollBars.Both;
+            text.Font = new Font(FontFamily.GenericMonospace, 9);
+            text.SetBounds(5, 5, 510, 515);
+            text.Lines = Params.SaveToString().Split('\n');
+            Button ok = new Button();
+            ok.Text = "OK";
+            ok.DialogResult = DialogResult.OK;
+            ok.SetBounds(355, 528, 75, 24);
+            Button zrusit = new Button();
+            zrusit.Text = "Cancel";
+            zrusit.DialogResult = DialogResult.Cancel;
+            zrusit.SetBounds(440, 528, 75, 24);
+            f.Controls.AddRange(new Control[] { text, ok, zrusit });
+            f.CancelButton = zrusit;
+            if (f.ShowDialog(this) == DialogResult.OK)
+                Params.LoadFromString(String.Join("\n", text.Lines));
+            PrekresliVse();
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Beetles
 
         public void SaveToFile(string nm)
         {
-            Params.InputPath = Path.GetDirectoryName(nm)+"\\";
+            Params.InputPath = Path.GetDirectoryName(nm)+Path.DirectorySeparatorChar;
             Params.MapFileName = Path.GetFileName(nm);
             Bitmap b = new Bitmap(bitMapa);
             b.Save(Params.InputPath + Params.MapFileName);
@@ -146,7 +146,7 @@ namespace Beetles
         public void LoadFromFile(string nm) 
         {
             string b = BroucciToString ();
-            Params.InputPath = Path.GetDirectoryName(nm) + "\\";
+            Params.InputPath = Path.GetDirectoryName(nm) + Path.DirectorySeparatorChar;
             Params.MapFileName = Path.GetFileName(nm);
             bitMapa = null;
             InicializujPodleMapy();
