@@ -92,6 +92,7 @@ namespace Beetles
 
         public static void Pripocti(Model model, oldStatistiky statistiky)
         {
+            pocet++;
             kpPocet.Add(model.PocetBroucku);
             kpKytky.Add(model.mapa.FlowerCount);
             PripoctiMedianStatistiky(kpVek, statistiky, statistiky.Vek);
@@ -105,8 +106,7 @@ namespace Beetles
         public static void Vytiskni(int krok)
         {
             System.IO.StreamWriter f = Output.f;
-            // "<<" flags a line printed while pocet is still below the window size. pocet is never
-            // incremented here.
+            // "<<" flags a line printed while pocet is still below the window size.
             if (pocet < velikost)
             {
                 f.Write("<< ");

@@ -180,8 +180,8 @@ namespace Beetles
         }
 
         /// <summary>
-        /// Increments a histogram bucket. Negative values and values past the last bucket are never
-        /// counted; they are clamped to the local variable only and then dropped.
+        /// Increments a histogram bucket. Negative values count in the first bucket and values past
+        /// the last bucket in the last one.
         /// </summary>
         private void Pripocti(int[] pole, int hodnota)
         {
@@ -195,11 +195,8 @@ namespace Beetles
                 {
                     hodnota = pole.Length - 1;
                 }
-                else
-                {
-                    pole[hodnota]++;
-                }
             }
+            pole[hodnota]++;
         }
 
         public void PripoctiStatistiky(oldStatistiky statistiky)

@@ -4,21 +4,23 @@ using System.IO;
 namespace Beetles
 {
     /// <summary>
-    /// Text output collected in memory and written to a file in one go.
+    /// Text output written to the open file f, or else collected in memory and written to a file in
+    /// one go.
     /// </summary>
     public static class Output
     {
         public static StreamWriter f;
         public static string outputString = "";
         /// <summary>
-        /// Builds a file name from the current date, time and a description; dots and colons are
-        /// replaced with dashes so the time can appear in a Windows file name.
+        /// Builds a file name from the current date, time and a description; dots, colons and slashes
+        /// are replaced with dashes so the date and time can appear in a file name.
         /// </summary>
         public static string NazevPodleDatumCasPopis(string popis) 
         {
             String s = System.DateTime.Now.ToString() + " " + popis;
             s = s.Replace(".","-");
             s = s.Replace(":","-");
+            s = s.Replace("/","-");
             s = Params.OutputPath + s + ".txt";
             return s;
         }
@@ -28,11 +30,15 @@ namespace Beetles
         }
         public static void Pridej(string s)
         {
-            outputString += s;
+            if (f != null)
+                f.Write(s);
+            else
+                outputString += s;
         }
         public static void ZapisDoSouboru(string nazev)
         {
-            f = new StreamWriter(nazev);
+            if (f == null)
+                f = new StreamWriter(nazev);
             f.Write(outputString);
             f.Flush();
             f.Close();

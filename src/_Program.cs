@@ -22,6 +22,7 @@ namespace Beetles
         {
             int KonecStatistik = Params.StatisticsBegin + Params.StatisticsNumber * Params.StatisticsStep;
             Output.PripravNaZapis();
+            Output.f = new StreamWriter(Output.NazevPodleDatumCasPopis(Params.ExperimentName));
             try
             {
                 Output.f.WriteLine(Params.ExperimentName);
@@ -164,7 +165,7 @@ namespace Beetles
             f.Close();
         }
 
-        static void _Main(string[] args)
+        internal static void _Main(string[] args)
         {
             EXP_SNacitanimParametru(args[0]);
         }
