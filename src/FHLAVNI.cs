@@ -47,7 +47,7 @@ namespace Beetles
             simulace.DropDownItems.Add("Clear marks", null, delegate { ENGINE.ZrusVsechnyZnacky(); PrekresliVse(); });
             menu.Items.Add(soubor);
             menu.Items.Add(simulace);
-            menu.Items.Add("Statistics", null, delegate { fstatistiky.Show(); fstatistiky.BringToFront(); });
+            menu.Items.Add("Statistics", null, Statistiky_Click);
             kolik = new NumericUpDown();
             kolik.Maximum = 1000000;
             kolik.Value = 10;
@@ -57,7 +57,7 @@ namespace Beetles
             kroky.SetBounds(70, 28, 75, 24);
             kroky.Click += Kroky_Click;
             stav = new Label();
-            stav.SetBounds(155, 32, 600, 20);
+            stav.SetBounds(155, 32, 465, 20);
             obraz = new PictureBox();
             obraz.Location = new Point(0, 58);
             obraz.SizeMode = PictureBoxSizeMode.AutoSize;
@@ -76,7 +76,7 @@ namespace Beetles
             if (m.CelyObraz == null)
                 m.NakresliCelyObraz();
             obraz.Image = m.CelyObraz;
-            ClientSize = new Size(Math.Max(m.CelyObraz.Width, 760), obraz.Top + m.CelyObraz.Height);
+            ClientSize = new Size(Math.Max(m.CelyObraz.Width, 620), obraz.Top + m.CelyObraz.Height);
             stav.Text = String.Format("Steps: {0}  Beetles: {1}  Food: {2}  Energy: {3}  Children: {4}",
                 m.PocetKroku, m.PocetBroucku, m.mapa.FlowerCount, m.mapa.TotalEnergy, m.PocetDeti);
             if (ukazBrouka != null && !ukazBrouka.IsDisposed)
@@ -110,6 +110,17 @@ namespace Beetles
             if (ENGINE.model.VybranyBroucek != null)
                 ukazBrouka.Show();
             Prekresli();
+        }
+
+        private void Statistiky_Click(object sender, EventArgs e)
+        {
+            if (!fstatistiky.Visible)
+            {
+                fstatistiky.StartPosition = FormStartPosition.Manual;
+                fstatistiky.Location = new Point(Right, Top);
+            }
+            fstatistiky.Show();
+            fstatistiky.BringToFront();
         }
 
         private void NahratMapu_Click(object sender, EventArgs e)
