@@ -28,7 +28,7 @@ namespace Beetles.Tests
         }
 
         [Fact]
-        public void ResetRepeatsTheFreshStart()
+        public void ResetRepeatsTheFreshStartAndANewAttemptDoesNot()
         {
             MainWindowTests.OtevriOkno();
             string broucci = ENGINE.model.mapa.BroucciToString();
@@ -36,6 +36,11 @@ namespace Beetles.Tests
             ENGINE.RESTART_InicializujBrouckyAKytky();
             Assert.Equal(1, ENGINE.model.PocetKroku);
             Assert.Equal(broucci, ENGINE.model.mapa.BroucciToString());
+
+            ENGINE.RESTART_ZnovuAJinak();
+            Assert.Equal(1, ENGINE.model.PocetKroku);
+            Assert.NotEqual(12345678, Params.RandomSeed);
+            Assert.NotEqual(broucci, ENGINE.model.mapa.BroucciToString());
         }
 
         [Fact]

@@ -21,6 +21,15 @@ namespace Beetles.Tests
         }
 
         [Fact]
+        public void TheWindowOpensOnTheShippedMap()
+        {
+            OtevriOkno();
+            Assert.Equal(new System.Drawing.Size(30 * 20, 20 * 20), ENGINE.model.CelyObraz.Size);
+            Assert.Equal(1, ENGINE.model.PocetKroku);
+            Assert.True(ENGINE.model.PocetBroucku > 0);
+        }
+
+        [Fact]
         public void StepsAdvanceTheStepCount()
         {
             OtevriOkno();
