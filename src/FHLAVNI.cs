@@ -34,11 +34,11 @@ namespace Beetles
             Text = "Beetles";
             menu = new MenuStrip();
             ToolStripMenuItem soubor = new ToolStripMenuItem("File");
-            soubor.DropDownItems.Add("Load map...", null, NahratMapu_Click);
-            soubor.DropDownItems.Add("Save map...", null, UlozitMapu_Click);
-            soubor.DropDownItems.Add("Load parameters...", null, NahratParametry_Click);
-            soubor.DropDownItems.Add("Save parameters...", null, UlozitParametry_Click);
-            soubor.DropDownItems.Add("Run script...", null, Skript_Click);
+            soubor.DropDownItems.Add("Load map...", null, delegate { SeSouborem(new OpenFileDialog(), ENGINE.model.mapa.LoadFromFile); });
+            soubor.DropDownItems.Add("Save map...", null, delegate { SeSouborem(new SaveFileDialog(), ENGINE.model.mapa.SaveToFile); });
+            soubor.DropDownItems.Add("Load parameters...", null, delegate { SeSouborem(new OpenFileDialog(), Params.LoadFromFile); });
+            soubor.DropDownItems.Add("Save parameters...", null, delegate { SeSouborem(new SaveFileDialog(), Params.SaveToFile); });
+            soubor.DropDownItems.Add("Run script...", null, delegate { SeSouborem(new OpenFileDialog(), ProvedSkript); });
             ToolStripMenuItem simulace = new ToolStripMenuItem("Simulation");
             simulace.DropDownItems.Add("Undo", null, delegate { ENGINE.ObnovZeZalohy(); PrekresliVse(); });
             simulace.DropDownItems.Add("Reset", null, delegate { ENGINE.RESTART_InicializujBrouckyAKytky(); PrekresliVse(); });
@@ -123,55 +123,29 @@ namespace Beetles
             fstatistiky.BringToFront();
         }
 
-        private void NahratMapu_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Asks for a file with the dialog, hands its name on and redraws.
+        /// </summary>
+        private void SeSouborem(FileDialog d, Action<string> akce)
         {
-            OpenFileDialog d = new OpenFileDialog();
-            d.Filter = "Bitmaps (*.bmp)|*.bmp|All files (*.*)|*.*";
             if (d.ShowDialog(this) == DialogResult.OK)
-                ENGINE.model.mapa.LoadFromFile(d.FileName);
+                akce(d.FileName);
             PrekresliVse();
         }
 
-        private void UlozitMapu_Click(object sender, EventArgs e)
+        /// <summary>
+        /// A script that throws, for instance on a parameter it does not know, shows the message.
+        /// </summary>
+        private void ProvedSkript(string soubor)
         {
-            SaveFileDialog d = new SaveFileDialog();
-            d.Filter = "Bitmaps (*.bmp)|*.bmp|All files (*.*)|*.*";
-            if (d.ShowDialog(this) == DialogResult.OK)
-                ENGINE.model.mapa.SaveToFile(d.FileName);
-            PrekresliVse();
-        }
-
-        private void NahratParametry_Click(object sender, EventArgs e)
-        {
-            OpenFileDialog d = new OpenFileDialog();
-            if (d.ShowDialog(this) == DialogResult.OK)
-                Params.LoadFromFile(d.FileName);
-            PrekresliVse();
-        }
-
-        private void UlozitParametry_Click(object sender, EventArgs e)
-        {
-            SaveFileDialog d = new SaveFileDialog();
-            if (d.ShowDialog(this) == DialogResult.OK)
-                Params.SaveToFile(d.FileName);
-            PrekresliVse();
-        }
-
-        private void Skript_Click(object sender, EventArgs e)
-        {
-            OpenFileDialog d = new OpenFileDialog();
-            if (d.ShowDialog(this) == DialogResult.OK)
+            try
             {
-                try
-                {
-                    Model.ProvedSkript(d.FileName);
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show(ex.Message);
-                }
+                Model.ProvedSkript(soubor);
             }
-            PrekresliVse();
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
