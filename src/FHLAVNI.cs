@@ -101,14 +101,16 @@ namespace Beetles
         private void Obraz_MouseClick(object sender, MouseEventArgs e)
         {
             ENGINE.VyberBrouckaNaXY(e.X, e.Y);
-            if (ENGINE.model.VybranyBroucek != null && (ukazBrouka == null || ukazBrouka.IsDisposed))
-            {
-                ukazBrouka = new UkazBrouka(this);
-                ukazBrouka.StartPosition = FormStartPosition.Manual;
-                ukazBrouka.Location = new Point(Left, Bottom);
-            }
             if (ENGINE.model.VybranyBroucek != null)
+            {
+                if (ukazBrouka == null || ukazBrouka.IsDisposed)
+                {
+                    ukazBrouka = new UkazBrouka(this);
+                    ukazBrouka.StartPosition = FormStartPosition.Manual;
+                    ukazBrouka.Location = new Point(Left, Bottom);
+                }
                 ukazBrouka.Show();
+            }
             Prekresli();
         }
 
