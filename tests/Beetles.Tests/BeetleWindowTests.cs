@@ -30,15 +30,21 @@ namespace Beetles.Tests
         }
 
         [Fact]
-        public void ClearMarksRemovesEveryMark()
+        public void AMarkShowsRoundItsBeetleOnTheMapUntilClearMarks()
         {
             MainWindowTests.OtevriOkno();
             List<Beetle> broucci = ENGINE.model.mapa.ListPOfBeetlesForReevaluatingTotalEnergy();
             broucci[0].Znacka = true;
             broucci[0].BarvaZnacky = Color.Red.ToArgb();
             broucci[3].Znacka = true;
+            ENGINE.model.ZrusCelyObraz();
+            ENGINE.model.NakresliCelyObraz();
+            Assert.Equal(Color.Red.ToArgb(), ENGINE.model.CelyObraz.GetPixel(broucci[0].x * 20, broucci[0].y * 20).ToArgb());
             ENGINE.ZrusVsechnyZnacky();
             Assert.DoesNotContain(ENGINE.model.mapa.ListPOfBeetlesForReevaluatingTotalEnergy(), b => b.Znacka);
+            ENGINE.model.ZrusCelyObraz();
+            ENGINE.model.NakresliCelyObraz();
+            Assert.NotEqual(Color.Red.ToArgb(), ENGINE.model.CelyObraz.GetPixel(broucci[0].x * 20, broucci[0].y * 20).ToArgb());
         }
     }
 }
