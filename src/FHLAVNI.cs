@@ -34,15 +34,15 @@ namespace Beetles
             Text = "Beetles";
             menu = new MenuStrip();
             ToolStripMenuItem soubor = new ToolStripMenuItem("File");
-            soubor.DropDownItems.Add("Load map...", null, delegate { SeSouborem(new OpenFileDialog(), ENGINE.model.mapa.LoadFromFile); });
+            soubor.DropDownItems.Add("Load map...", null, delegate { SeSouborem(new OpenFileDialog(), delegate(string f) { ENGINE.model.mapa.LoadFromFile(f); ENGINE.model.VybranyBroucek = null; }); });
             soubor.DropDownItems.Add("Save map...", null, delegate { SeSouborem(new SaveFileDialog(), ENGINE.model.mapa.SaveToFile); });
             soubor.DropDownItems.Add("Load parameters...", null, delegate { SeSouborem(new OpenFileDialog(), Params.LoadFromFile); });
             soubor.DropDownItems.Add("Save parameters...", null, delegate { SeSouborem(new SaveFileDialog(), Params.SaveToFile); });
-            soubor.DropDownItems.Add("Run script...", null, delegate { SeSouborem(new OpenFileDialog(), ProvedSkript); });
+            soubor.DropDownItems.Add("Run script...", null, delegate { SeSouborem(new OpenFileDialog(), Model.ProvedSkript); });
             ToolStripMenuItem simulace = new ToolStripMenuItem("Simulation");
-            simulace.DropDownItems.Add("Undo", null, delegate { ENGINE.ObnovZeZalohy(); PrekresliVse(); });
-            simulace.DropDownItems.Add("Reset", null, delegate { ENGINE.RESTART_InicializujBrouckyAKytky(); PrekresliVse(); });
-            simulace.DropDownItems.Add("New attempt", null, delegate { ENGINE.RESTART_ZnovuAJinak(); PrekresliVse(); });
+            simulace.DropDownItems.Add("Undo", null, delegate { ENGINE.ObnovZeZalohy(); BezVyberu(); });
+            simulace.DropDownItems.Add("Reset", null, delegate { ENGINE.RESTART_InicializujBrouckyAKytky(); BezVyberu(); });
+            simulace.DropDownItems.Add("New attempt", null, delegate { ENGINE.RESTART_ZnovuAJinak(); BezVyberu(); });
             simulace.DropDownItems.Add("Parameters...", null, Parametry_Click);
             simulace.DropDownItems.Add("Clear marks", null, delegate { ENGINE.ZrusVsechnyZnacky(); PrekresliVse(); });
             menu.Items.Add(soubor);
@@ -136,18 +136,12 @@ namespace Beetles
         }
 
         /// <summary>
-        /// A script that throws, for instance on a parameter it does not know, shows the message.
+        /// After a command that builds new beetle objects the old selection is gone from the map.
         /// </summary>
-        private void ProvedSkript(string soubor)
+        private void BezVyberu()
         {
-            try
-            {
-                Model.ProvedSkript(soubor);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            ENGINE.model.VybranyBroucek = null;
+            PrekresliVse();
         }
 
         /// <summary>

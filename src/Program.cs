@@ -17,6 +17,8 @@ namespace Beetles
                 return;
             }
             Application.EnableVisualStyles();
+            // A command that throws shows the code's message, and the window stays.
+            Application.ThreadException += delegate(object o, System.Threading.ThreadExceptionEventArgs e) { MessageBox.Show(e.Exception.Message); };
             Application.Run(new FHLAVNI());
         }
     }
