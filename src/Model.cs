@@ -443,7 +443,7 @@ namespace Beetles
         /// </summary>
         public static void ProvedSkript(string jmenoSouboru)
         {
-            StreamReader f = new StreamReader(jmenoSouboru);
+            using (StreamReader f = new StreamReader(jmenoSouboru))
             while (!f.EndOfStream)
             {
                 string s = f.ReadLine();
@@ -473,10 +473,12 @@ namespace Beetles
                         }else
                             if ((pole.Length >= 2) && (pole[0] == "save_params"))
                             {
-                                // The same argument serves as the file name mask and as the step
-                                // count for the run that follows.
+                                // The same argument serves as the file name mask and, when it is
+                                // a number, as the step count for the run that follows.
                                 Params.SaveToFile(JmenoSouboruSParametry(pole[1]) + ".par");
-                                Skript_run(int.Parse(pole[1]));
+                                int kolik;
+                                if (int.TryParse(pole[1], out kolik))
+                                    Skript_run(kolik);
                             }else
                                 if ((pole.Length >= 2) && (pole[0] == "save_stats"))
                                 {

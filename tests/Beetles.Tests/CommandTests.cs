@@ -108,17 +108,19 @@ namespace Beetles.Tests
         {
             MainWindowTests.OtevriOkno();
             string skript = Path.GetTempFileName();
-            File.WriteAllText(skript, "#   StatisticsStep = 5\nreset_stats\nrun 20\nsave_stats skript_{1}\n");
+            File.WriteAllText(skript, "#   StatisticsStep = 5\nreset_stats\nrun 20\nsave_stats skript_{1}\nsave_params skript_{1}\n");
             try
             {
                 Model.ProvedSkript(skript);
                 string[] radky = File.ReadAllLines("skript_21.csv");
                 Assert.Equal(new[] { "5", "10", "15", "20" }, radky.Skip(1).Select(r => r.Split(';')[0]));
+                Assert.True(File.Exists("skript_21.par"));
             }
             finally
             {
                 File.Delete(skript);
                 File.Delete("skript_21.csv");
+                File.Delete("skript_21.par");
                 Params.StatisticsStep = 10000;
             }
         }
