@@ -156,21 +156,25 @@ namespace Beetles
 
         /// <summary>
         /// Closing flushes the buffer before it is copied. The writer is then reopened in append
-        /// mode, so later rows continue the same file.
+        /// mode, also when the copy fails, so later rows continue the same file.
         /// </summary>
         public static void SaveToFile(string FileName)
         {
             streamKamPisu.Close();        
-            StreamReader f = new StreamReader(tempFileName);
-            StreamWriter f_out = new StreamWriter(FileName);
-            while (!f.EndOfStream)
+            try
             {
-                string s = f.ReadLine();
-                f_out.WriteLine(s);
+                using (StreamReader f = new StreamReader(tempFileName))
+                using (StreamWriter f_out = new StreamWriter(FileName))
+                while (!f.EndOfStream)
+                {
+                    string s = f.ReadLine();
+                    f_out.WriteLine(s);
+                }
             }
-            f_out.Close();
-            f.Close();
-            streamKamPisu = new StreamWriter(tempFileName, true);
+            finally
+            {
+                streamKamPisu = new StreamWriter(tempFileName, true);
+            }
         }
     }
 

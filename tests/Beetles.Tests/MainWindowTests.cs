@@ -57,11 +57,14 @@ namespace Beetles.Tests
             FHLAVNI.fstatistiky.zaznamenavat.Checked = true;
             for (int i = 0; i < 3; i++)
                 ENGINE.VykonejKroky(5);
+            // A file that can't be written fails the save, and recording goes on.
+            Assert.Throws<DirectoryNotFoundException>(() => Statistiky.SaveToFile(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "x.csv")));
+            ENGINE.VykonejKroky(5);
             string csv = Path.GetTempFileName();
             Statistiky.SaveToFile(csv);
             string[] radky = File.ReadAllLines(csv);
             File.Delete(csv);
-            Assert.Equal(4, radky.Length);
+            Assert.Equal(5, radky.Length);
             foreach (string radek in radky)
                 Assert.Equal(radky[0].Split(';').Length, radek.Split(';').Length);
         }
