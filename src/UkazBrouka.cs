@@ -455,6 +455,7 @@ namespace Beetles
             if (energie < gen.InvesticeDoDeti)
             {
                 Zhyn();
+                return;
             }
 
             PocetDetiJakoMatka++;

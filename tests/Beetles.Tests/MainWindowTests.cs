@@ -47,6 +47,24 @@ namespace Beetles.Tests
             Assert.Same(b, ENGINE.model.VybranyBroucek);
         }
 
+        [Fact]
+        public void AMotherWithTooLittleEnergyForHerChildDiesWithoutIt()
+        {
+            OtevriOkno();
+            Map mapa = ENGINE.model.mapa;
+            Beetle matka = mapa.ListPOfBeetlesForReevaluatingTotalEnergy()[0];
+            matka.PrejdiDoJinehoStavu(mapa.ListPOfBeetlesForReevaluatingTotalEnergy()[1]);
+            matka.ceka = 1;
+            matka.vek = 0;
+            matka.energie = Params.EnergyPerStep + 1;
+            matka.gen.InvesticeDoDeti = 1000;
+            int broucku = mapa.ListPOfBeetlesForReevaluatingTotalEnergy().Count;
+            matka.UdelejKrok();
+            Assert.Null(mapa.BeatleAtField(matka.x, matka.y));
+            Assert.Equal(broucku - 1, mapa.ListPOfBeetlesForReevaluatingTotalEnergy().Count);
+            Assert.Equal(0, ENGINE.model.PocetDeti);
+        }
+
         [Theory]
         [InlineData("....X.|......|......|......|......|......|......|......|......|......|......|......")]
         [InlineData("XXXXXX|X.X...|......|..XX..|......|......|......|......|......|......|.....X|XXXXXX")]
