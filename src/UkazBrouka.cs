@@ -23,9 +23,8 @@ namespace Beetles
             /// nakresli algoritmus pro brouka
 
             int[] blok= { 0, 1, 2, 3 , 7};
-            // Every state is drawn at the same coordinates, so each later state overdraws the
-            // earlier ones and the marker is drawn once per state.
-            for(int h= 0; h < Params.MaxStates; h++)
+            // Only the state in use is drawn; every state would take the same coordinates.
+            int h = stav;
             {
                 for (int i=0; i<5; i++)
                 {
@@ -37,7 +36,8 @@ namespace Beetles
                     int xp = x0 + i* (5*sx + smx);
                     int yp = y0;
                     Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
-                    g.DrawImageUnscaled(bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare), xp, yp);
+                    using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
+                        g.DrawImageUnscaled(ikona, xp, yp);
 
                     for (int j = 0; j < 5; j++)
                     {
@@ -46,7 +46,8 @@ namespace Beetles
                         int xp2 = x0 + sx + mx + i * (5 * sx + smx) + j * sx;
                         int yp2 = y0 + sy;
                         Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
-                        g.DrawImageUnscaled(bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare), xp2, yp2);
+                        using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
+                            g.DrawImageUnscaled(ikona, xp2, yp2);
 
                     }
                     for (int j = 0; j < 5; j++)
@@ -56,7 +57,8 @@ namespace Beetles
                         int xp2 = x0 + i * (5 * sx + smx);
                         int yp2 = y0 + 2 * sy + my + j * sy;
                         Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
-                        g.DrawImageUnscaled(bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare), xp2, yp2);
+                        using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
+                            g.DrawImageUnscaled(ikona, xp2, yp2);
                     }
 
 
@@ -75,7 +77,8 @@ namespace Beetles
                             // Forward-type value 2 reads from x = 200.
                             int ib = 8 + (int)algorithm[h, i, j, k];
                             Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
-                            g.DrawImageUnscaled(bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare), xp, yp);
+                            using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
+                                g.DrawImageUnscaled(ikona, xp, yp);
                         }
 
                 // označení pozice v algoritmu
@@ -83,17 +86,17 @@ namespace Beetles
                 int posY = y0 + 2 * sy + my + vidiLeft * sy;
                 // The marker is twice the cell size and centred on the cell corner, so it spreads
                 // half a cell beyond the cell on every side.
-                g.FillEllipse(new SolidBrush(Color.FromArgb(128, 0, 0, 255)), posX - sx / 2, posY - sy / 2, 2 * sx, 2 * sy);
+                using (SolidBrush stetec = new SolidBrush(Color.FromArgb(128, 0, 0, 255)))
+                    g.FillEllipse(stetec, posX - sx / 2, posY - sy / 2, 2 * sx, 2 * sy);
             }
         }
 
         /// <summary>
-        /// Only the first matching cell is changed; the same screen cell exists for every state, so
-        /// a click always edits state 0.
+        /// Changes the cell of state stav, the state that DrawAlgorithm shows.
         /// </summary>
-        public void ZmenAlgoritmus(int px, int py, int smer)
+        public void ZmenAlgoritmus(int stav, int px, int py, int smer)
         {
-            for (int h = 0; h < Params.MaxStates; h++)
+            int h = stav;
             {
                 for (int i = 0; i < 5; i++)
                     for (int j = 0; j < 5; j++)
@@ -712,7 +715,7 @@ namespace Beetles
 
         public void ZmenAlgoritmus(int px, int py, int smer)
         {
-            gen.ZmenAlgoritmus(px, py, smer);
+            gen.ZmenAlgoritmus(stav, px, py, smer);
         }        
 
     }

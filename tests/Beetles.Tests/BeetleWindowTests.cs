@@ -30,6 +30,29 @@ namespace Beetles.Tests
         }
 
         [Fact]
+        public void TheTableShowsTheStateInUse()
+        {
+            Params.MaxStates = 2;
+            try
+            {
+                MainWindowTests.OtevriOkno();
+                Beetle b = ENGINE.model.mapa.ListPOfBeetlesForReevaluatingTotalEnergy()[0];
+                b.gen.algorithm[0, 4, 4, 4] = Instruction.Forward;
+                b.gen.algorithm[1, 4, 4, 4] = Instruction.Nothing;
+                Bitmap pic = new Bitmap(700, 200);
+                using (Graphics g = Graphics.FromImage(pic))
+                    b.gen.DrawAlgorithm(ENGINE.model.mapa.bmpIkony, g, 0, 0, 0, 0);
+                // The cell for left 4, ahead 4, right 4 lies at x 32 + 4 * 130 + 4 * 20, y 52 + 4 * 20.
+                Color ikona = ENGINE.model.mapa.bmpIkony.GetPixel((8 + (int)Instruction.Forward) * 20 + 10, 10);
+                Assert.Equal(ikona.ToArgb(), pic.GetPixel(32 + 4 * 130 + 4 * 20 + 10, 52 + 4 * 20 + 10).ToArgb());
+            }
+            finally
+            {
+                Params.MaxStates = 1;
+            }
+        }
+
+        [Fact]
         public void AMarkShowsRoundItsBeetleOnTheMapUntilClearMarks()
         {
             MainWindowTests.OtevriOkno();
