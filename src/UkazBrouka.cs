@@ -786,9 +786,7 @@ namespace Beetles
                 soucin = soucin + pole[i]*i;
             }
             if (soucet == 0) soucet = 1;
-            // Integer division truncates the mean before it is stored as a double: sums 7 and 2
-            // give 3, not 3.5.
-            prumer = soucin / soucet;
+            prumer = (double)soucin / soucet;
             for (int i = 0; i < pole.Length; i++)
             {
                 if (pole[i] > 0)

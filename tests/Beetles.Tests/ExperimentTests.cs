@@ -89,7 +89,7 @@ namespace Beetles.Tests
             double prumer;
             new oldStatistiky().SpoctiPercentily(pole, out i25, out i50, out i75, out min, out max, out prumer);
             Assert.Equal(new[] { 2, 3, 3, 2, 7 }, new[] { i25, i50, i75, min, max });
-            Assert.Equal(3, prumer);
+            Assert.Equal(3.75, prumer);
         }
 
         [Fact]
