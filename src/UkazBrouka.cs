@@ -415,8 +415,9 @@ namespace Beetles
 
         private void Impregnuj(Beetle b)
         {
+            if (b.ceka == 0)
+                PocetDetiJakoOtec++;
             b.PrejdiDoJinehoStavu(this);
-            PocetDetiJakoOtec++;
             WhoWasImpregnatedInTheLastStep = b;
         }
 
