@@ -135,8 +135,8 @@ namespace Beetles
         {
             Params.InputPath = Path.GetDirectoryName(nm)+Path.DirectorySeparatorChar;
             Params.MapFileName = Path.GetFileName(nm);
-            Bitmap b = new Bitmap(bitMapa);
-            b.Save(Params.InputPath + Params.MapFileName);
+            using (Bitmap b = new Bitmap(bitMapa))
+                b.Save(Params.InputPath + Params.MapFileName);
         }
         /// <summary>
         /// Beetles are saved to text before the map is rebuilt, because rebuilding seeds fresh
@@ -162,9 +162,8 @@ namespace Beetles
             {
                 try
                 {
-                    Stream f = File.OpenRead (Params.InputPath+Params.MapFileName);
-                    bitMapa = (Bitmap)Bitmap.FromStream(f);
-                    f.Close();
+                    using (Stream f = File.OpenRead (Params.InputPath+Params.MapFileName))
+                        bitMapa = (Bitmap)Bitmap.FromStream(f);
                 }
                 catch (Exception)
                 {
@@ -201,7 +200,8 @@ namespace Beetles
         public Bitmap NakresliObrazek(Beetle vybrany)
         {
             Bitmap pic = new Bitmap(SizeX * sx, SizeY * sy);
-            DrawYourself(Graphics.FromImage(pic), vybrany);
+            using (Graphics g = Graphics.FromImage(pic))
+                DrawYourself(g, vybrany);
             return pic;
         }
         public void DrawYourself(Graphics g,Beetle vybrany)
@@ -223,7 +223,8 @@ namespace Beetles
                         if (f.Beetle != null && f.Beetle.Znacka)
                         {
                             Color c = Color.FromArgb(f.Beetle.BarvaZnacky);
-                            g.FillRectangle(new SolidBrush(c), x * sx, y * sy, sx, sy);
+                            using (SolidBrush stetec = new SolidBrush(c))
+                                g.FillRectangle(stetec, x * sx, y * sy, sx, sy);
                         }
                         // Icon strip index: 0 empty, 1 wall, 2 food, 3..6 beetle facing direction,
                         // 7 waiting beetle.
@@ -232,15 +233,17 @@ namespace Beetles
                             chipIndex = 7; // gravidni sameckove
                     }
                     Rectangle r = new Rectangle(chipIndex * sx, 0, sx, sy);
-                    // Clone allocates a new bitmap for every cell on each redraw.
-                    g.DrawImageUnscaled(bmpIkony.Clone(r, PixelFormat.Undefined), x * sx, y * sy);
+                    // The copy of the tile is released as soon as it is drawn.
+                    using (Bitmap dlazdice = bmpIkony.Clone(r, PixelFormat.Undefined))
+                        g.DrawImageUnscaled(dlazdice, x * sx, y * sy);
                 }
             if (vybrany != null)
             {
                 int px = vybrany.x * sx;
                 int py = vybrany.y * sy;
                 // Circle of twice the tile size centred on the selected beetle's tile.
-                g.FillEllipse(new SolidBrush(Color.FromArgb(128, 0, 0, 255)), px - sx / 2, py - sy / 2, 2 * sx, 2 * sy);
+                using (SolidBrush stetec = new SolidBrush(Color.FromArgb(128, 0, 0, 255)))
+                    g.FillEllipse(stetec, px - sx / 2, py - sy / 2, 2 * sx, 2 * sy);
             }
         }
         

@@ -175,14 +175,12 @@ namespace Beetles
         {
             try
             {
-                StreamReader f = new StreamReader(FileName);
+                using (StreamReader f = new StreamReader(FileName))
                 while (!f.EndOfStream)
                 {
                     string s = f.ReadLine();
                     ZpracujRadek(s);
                 }
-                // Skipped when a line throws, so the reader then stays open until collected.
-                f.Close();
             }
             catch (FileNotFoundException)
             {
