@@ -31,10 +31,7 @@ namespace Beetles
 
         public static int RndNext(int max)
         {
-            int retval;
-            retval = Rnd.Next(max);
-
-            return retval;
+            return Rnd.Next(max);
         }
 
         /// <summary>
@@ -247,7 +244,7 @@ namespace Beetles
             f.WriteLine("------- Counts of occurencies: <childrens as mother>, <childrens as father>, <count>");
             foreach (string k in Pocetnosti.Keys)
             {
-                f.WriteLine("{0}, {1}", k, (int)Pocetnosti[k]);
+                f.WriteLine("{0}, {1}", k, Pocetnosti[k]);
             }
             f.WriteLine("------- Counts of occurencies: <childrens as mother>, <childrens as father>, <count>");
         } 

@@ -111,7 +111,7 @@ namespace Beetles
         {
             Output.PripravNaZapis();
             Write();
-            return Output.outputString; ;
+            return Output.outputString;
         }
         /// <summary>
         /// Handles one settings line: empty or null lines are skipped, "#" lines must name a known
@@ -129,10 +129,6 @@ namespace Beetles
                 if (!b)
                     throw new Exception(String.Format("ERR: Unrecognized parameter: {0}",s));
             }
-            else
-            {
-                bool nastavenePrikazovyRadek = (s == "run");
-            };
         }
 
         /// <summary>

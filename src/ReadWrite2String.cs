@@ -50,10 +50,9 @@ namespace Beetles
 			}
 		}
 		public bool DoBool(ref bool x) {
-			bool T=true;
 			if (Zapis) {
 				if (!x) Pridej('F'+oddelovac);
-				else if (x==T) Pridej('T'+oddelovac);
+				else Pridej('T'+oddelovac);
 				return false;
 			} else {
 				int index=buffer.IndexOf(oddelovac);

@@ -480,8 +480,8 @@ namespace Beetles
                     {
                         if (Model.model.mapa.TryToPlaceTheBeetle(
                             potomek,
-                            (int) (((x + Model.model.mapa.SizeX )+ posunX) % Model.model.mapa.SizeX),
-                            (int) (((y + Model.model.mapa.SizeY )+ posunY) % Model.model.mapa.SizeY)
+                            ((x + Model.model.mapa.SizeX )+ posunX) % Model.model.mapa.SizeX,
+                            ((y + Model.model.mapa.SizeY )+ posunY) % Model.model.mapa.SizeY
                            ))
                         {
                             bylPolozen = true;
