@@ -42,7 +42,7 @@ namespace Beetles
         {
             get
             {
-                if (mapa.BeetleCount == -1)
+                if (mapa.BeetleCount == Map.NeplatnaHodnota)
                 {
                     mapa.ListPOfBeetlesForReevaluatingTotalEnergy();
                 }
@@ -173,7 +173,7 @@ namespace Beetles
             }
             mapa.StepOfFlowers();
             // Beetles may have been born or died, so the cached count is marked stale.
-            mapa.BeetleCount = -1;
+            mapa.BeetleCount = Map.NeplatnaHodnota;
         }
 
         /// <summary>

@@ -74,13 +74,11 @@ namespace Beetles
 
         /// <summary>
         /// StatisticsMask holds one '|'-separated group per Udaje entry, with 'X' for each enabled
-        /// variant. Group 0 needs 6 characters and the others need 6. Shorter groups make the
-        /// indexing throw.
+        /// variant. Every group needs 6 characters; shorter groups make the indexing throw.
         /// </summary>
         private static void NastavAZkontrolujKtereStatistiky()
         {
-            const char oddelovac = '|';
-            cb = Params.StatisticsMask.Split(oddelovac);
+            cb = Params.StatisticsMask.Split(chOddelovacParametru);
         }
 
         private static string[] cb = { "" };
