@@ -53,7 +53,7 @@ namespace Beetles {
         public static void ObnovZeZalohy() {
             // Does nothing when undo was off or no steps have run yet.
             if (zaloha != "")
-                model.iFromString(zaloha);
+                model.LoadFromString(zaloha);
         }
 
         public static void ZrusVsechnyZnacky() {

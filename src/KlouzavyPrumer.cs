@@ -79,15 +79,14 @@ namespace Beetles
 
         /// <summary>
         /// z pole získá percentilejní pole, ze kterého se bude později nabírat,
-        /// přidá do odpovídajícího klouzavého průměru hodnotu 25% percentilu
+        /// přidá do odpovídajícího klouzavého průměru hodnotu mediánu
         /// </summary>
         public static void PripoctiMedianStatistiky(KlouzavyPrumer kp, oldStatistiky statistiky, int[] pole)
         {
-            // Despite the name, the 25th percentile is what feeds the average, not the median.
             int min = -1, p25 = -1, median = -1, p75 = -1, max = -1;
             double avg;
-            statistiky.SpoctiPercentily(pole, out min, out p25, out median, out p75, out max, out avg);
-            kp.Add(p25);
+            statistiky.SpoctiPercentily(pole, out p25, out median, out p75, out min, out max, out avg);
+            kp.Add(median);
         }
 
         public static void Pripocti(Model model, oldStatistiky statistiky)

@@ -177,12 +177,12 @@ namespace Beetles
             for (int x = 0; x < this.SizeX; x++)
                 for (int y = 0; y < this.SizeY; y++)
                 {
-                    Color png = bitMapa.GetPixel(x, y);
-                    int urodnost = png.G;
+                    Color pixel = bitMapa.GetPixel(x, y);
+                    int urodnost = pixel.G;
                     // ToArgb % 0x1000000 drops the alpha byte only for non-negative values; with
                     // full alpha the value is negative, yet zero still results only when RGB is
                     // zero.
-                    bool prekazka = (png.ToArgb()%0x1000000 == 0);
+                    bool prekazka = (pixel.ToArgb()%0x1000000 == 0);
                     this.field[x, y] = new Field(x,y,prekazka,urodnost);
                 }
 

@@ -104,7 +104,7 @@ namespace Beetles
 
         /// <summary>
         /// Format: step count, step-end marker, beetles, beetle-end marker, then flowers only when
-        /// UndoFlowers is set. iFromString splits on the same markers, so the order must match.
+        /// UndoFlowers is set. LoadFromString splits on the same markers, so the order must match.
         /// </summary>
         public string SaveToString()
         {
@@ -123,7 +123,7 @@ namespace Beetles
         /// Expects the layout written by SaveToString. A missing marker gives IndexOf -1, and
         /// Substring then throws.
         /// </summary>
-        public void iFromString(string seznam)
+        public void LoadFromString(string seznam)
         {
             int i;
             i = seznam.IndexOf(oddKonecPoctuKroku);
