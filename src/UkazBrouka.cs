@@ -24,71 +24,68 @@ namespace Beetles
 
             int[] blok= { 0, 1, 2, 3 , 7};
             // Only the state in use is drawn; every state would take the same coordinates.
-            int h = stav;
+            for (int i=0; i<5; i++)
             {
-                for (int i=0; i<5; i++)
+                // left
+                int ib = blok[i];
+                // Each of the five left-view columns is one header cell plus five right-view
+                // cells plus a gap: 5*20 + 30 = 130 pixels, so column 2 starts at 10 + 260 =
+                // 270.
+                int xp = x0 + i* (5*sx + smx);
+                int yp = y0;
+                Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
+                using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
+                    g.DrawImageUnscaled(ikona, xp, yp);
+
+                for (int j = 0; j < 5; j++)
                 {
-                    // left
-                    int ib = blok[i];
-                    // Each of the five left-view columns is one header cell plus five right-view
-                    // cells plus a gap: 5*20 + 30 = 130 pixels, so column 2 starts at 10 + 260 =
-                    // 270.
-                    int xp = x0 + i* (5*sx + smx);
-                    int yp = y0;
-                    Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
-                    using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
-                        g.DrawImageUnscaled(ikona, xp, yp);
-
-                    for (int j = 0; j < 5; j++)
-                    {
-                        // pred
-                        int jb = blok[j];
-                        int xp2 = x0 + sx + mx + i * (5 * sx + smx) + j * sx;
-                        int yp2 = y0 + sy;
-                        Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
-                        using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
-                            g.DrawImageUnscaled(ikona, xp2, yp2);
-
-                    }
-                    for (int j = 0; j < 5; j++)
-                    {
-                        // right
-                        int jb = blok[j];
-                        int xp2 = x0 + i * (5 * sx + smx);
-                        int yp2 = y0 + 2 * sy + my + j * sy;
-                        Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
-                        using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
-                            g.DrawImageUnscaled(ikona, xp2, yp2);
-                    }
-
+                    // pred
+                    int jb = blok[j];
+                    int xp2 = x0 + sx + mx + i * (5 * sx + smx) + j * sx;
+                    int yp2 = y0 + sy;
+                    Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
+                    using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
+                        g.DrawImageUnscaled(ikona, xp2, yp2);
 
                 }
+                for (int j = 0; j < 5; j++)
+                {
+                    // right
+                    int jb = blok[j];
+                    int xp2 = x0 + i * (5 * sx + smx);
+                    int yp2 = y0 + 2 * sy + my + j * sy;
+                    Rectangle source2 = new Rectangle(jb * sx, 0, sx, sy);
+                    using (Bitmap ikona = bmpIkony.Clone(source2, System.Drawing.Imaging.PixelFormat.DontCare))
+                        g.DrawImageUnscaled(ikona, xp2, yp2);
+                }
 
-                // vnitrek - do jakeho stavu prejit
-                for (int i = 0; i < 5; i++)
-                    for (int j = 0; j < 5; j++)
-                        for (int k = 0; k < 5; k++)
-                        {
-                            // Prejit do stavu kam?
-                            int xp = x0 + sx + mx + j * (5 * sx + smx) + k * sx;
-                            int yp = y0 + 2 * sy + my + i * sy;
-                            // Icons for instructions start at tile 8 of the strip, so the
-                            // instruction value picks the tile; each tile is sx pixels wide, so
-                            // Forward-type value 2 reads from x = 200.
-                            int ib = 8 + (int)algorithm[h, i, j, k];
-                            Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
-                            using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
-                                g.DrawImageUnscaled(ikona, xp, yp);
-                        }
 
-                // označení pozice v algoritmu
-                int posX = x0 + sx + mx + vidiPred * (5 * sx + smx) + vidiRight * sx;
-                int posY = y0 + 2 * sy + my + vidiLeft * sy;
-                // The marker is twice the cell size and centred on the cell corner, so it spreads
-                // half a cell beyond the cell on every side.
-                using (SolidBrush stetec = new SolidBrush(Color.FromArgb(128, 0, 0, 255)))
-                    g.FillEllipse(stetec, posX - sx / 2, posY - sy / 2, 2 * sx, 2 * sy);
             }
+
+            // vnitrek - do jakeho stavu prejit
+            for (int i = 0; i < 5; i++)
+                for (int j = 0; j < 5; j++)
+                    for (int k = 0; k < 5; k++)
+                    {
+                        // Prejit do stavu kam?
+                        int xp = x0 + sx + mx + j * (5 * sx + smx) + k * sx;
+                        int yp = y0 + 2 * sy + my + i * sy;
+                        // Icons for instructions start at tile 8 of the strip, so the
+                        // instruction value picks the tile; each tile is sx pixels wide, so
+                        // Forward-type value 2 reads from x = 200.
+                        int ib = 8 + (int)algorithm[stav, i, j, k];
+                        Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
+                        using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
+                            g.DrawImageUnscaled(ikona, xp, yp);
+                    }
+
+            // označení pozice v algoritmu
+            int posX = x0 + sx + mx + vidiPred * (5 * sx + smx) + vidiRight * sx;
+            int posY = y0 + 2 * sy + my + vidiLeft * sy;
+            // The marker is twice the cell size and centred on the cell corner, so it spreads
+            // half a cell beyond the cell on every side.
+            using (SolidBrush stetec = new SolidBrush(Color.FromArgb(128, 0, 0, 255)))
+                g.FillEllipse(stetec, posX - sx / 2, posY - sy / 2, 2 * sx, 2 * sy);
         }
 
         /// <summary>
@@ -96,27 +93,24 @@ namespace Beetles
         /// </summary>
         public void ZmenAlgoritmus(int stav, int px, int py, int smer)
         {
-            int h = stav;
-            {
-                for (int i = 0; i < 5; i++)
-                    for (int j = 0; j < 5; j++)
-                        for (int k = 0; k < 5; k++)
-                        {
-                            // Prejit do stavu kam?
-                            int xp = x0 + sx + mx + j * (5 * sx + smx) + k * sx;
-                            int yp = y0 + 2 * sy + my + i * sy;
-                            if (px >= xp && px < xp + sx && py >= yp && py < yp + sy)
-                            {  
-                                const int InstructionCount = 4;
-                                // Adding InstructionCount before the modulo keeps the sum
-                                // non-negative when smer is -1, so a value of 0 wraps to 3 instead
-                                // of giving a negative index; this holds only while smer is no
-                                // less than -4.
-                                algorithm[h, i, j, k] = (Instruction)(((int)(algorithm[h, i, j, k]) + InstructionCount + smer) % InstructionCount);
-                                return;
-                            }
+            for (int i = 0; i < 5; i++)
+                for (int j = 0; j < 5; j++)
+                    for (int k = 0; k < 5; k++)
+                    {
+                        // Prejit do stavu kam?
+                        int xp = x0 + sx + mx + j * (5 * sx + smx) + k * sx;
+                        int yp = y0 + 2 * sy + my + i * sy;
+                        if (px >= xp && px < xp + sx && py >= yp && py < yp + sy)
+                        {  
+                            const int InstructionCount = 4;
+                            // Adding InstructionCount before the modulo keeps the sum
+                            // non-negative when smer is -1, so a value of 0 wraps to 3 instead
+                            // of giving a negative index; this holds only while smer is no
+                            // less than -4.
+                            algorithm[stav, i, j, k] = (Instruction)(((int)(algorithm[stav, i, j, k]) + InstructionCount + smer) % InstructionCount);
+                            return;
                         }
-            }
+                    }
         }
 
         public Gen()
