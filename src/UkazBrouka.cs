@@ -26,10 +26,10 @@ namespace Beetles
             // Only the state in use is drawn; every state would take the same coordinates.
             for (int i=0; i<5; i++)
             {
-                // left
+                // pred
                 int ib = blok[i];
-                // Each of the five left-view columns is one header cell plus five right-view
-                // cells plus a gap: 5*20 + 30 = 130 pixels, so column 2 starts at 10 + 260 =
+                // Each of the five ahead-view blocks is one header cell plus five right-view
+                // cells plus a gap: 5*20 + 30 = 130 pixels, so block 2 starts at 10 + 260 =
                 // 270.
                 int xp = x0 + i* (5*sx + smx);
                 int yp = y0;
@@ -39,7 +39,7 @@ namespace Beetles
 
                 for (int j = 0; j < 5; j++)
                 {
-                    // pred
+                    // right
                     int jb = blok[j];
                     int xp2 = x0 + sx + mx + i * (5 * sx + smx) + j * sx;
                     int yp2 = y0 + sy;
@@ -50,7 +50,7 @@ namespace Beetles
                 }
                 for (int j = 0; j < 5; j++)
                 {
-                    // right
+                    // left
                     int jb = blok[j];
                     int xp2 = x0 + i * (5 * sx + smx);
                     int yp2 = y0 + 2 * sy + my + j * sy;
@@ -72,7 +72,7 @@ namespace Beetles
                         int yp = y0 + 2 * sy + my + i * sy;
                         // Icons for instructions start at tile 8 of the strip, so the
                         // instruction value picks the tile; each tile is sx pixels wide, so
-                        // Forward-type value 2 reads from x = 200.
+                        // value 2, TurnRight, reads from x = 200.
                         int ib = 8 + (int)algorithm[stav, i, j, k];
                         Rectangle source = new Rectangle(ib * sx, 0, sx, sy);
                         using (Bitmap ikona = bmpIkony.Clone(source, System.Drawing.Imaging.PixelFormat.DontCare))
